@@ -23,8 +23,7 @@ namespace WelveVel
             // method.
             try
             {
-                // Assigned by each branch but never used as the process exit code, because Main
-                // returns void.
+                // Assigned by each branch and handed back as the process exit code.
                 int ret = 0;
                 if (args.Length > 0)
                 {
@@ -115,6 +114,7 @@ namespace WelveVel
                     // reports it.
                     InvokeDLL.ShowPrintProperty();
                 }
+                Environment.ExitCode = ret;
             }
             catch (DllNotFoundException ex)
             {

@@ -129,6 +129,7 @@ namespace commonCom
         /// </summary>
         private static int invokeMethod(string methodName, object[] p)
         {
+            string cause = "";
             try
             {
                 // セットアップDLLのメソッド呼び出し
@@ -148,11 +149,12 @@ namespace commonCom
                     return (int)method.Invoke(obj, p);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                cause = Environment.NewLine + ex.GetBaseException().Message;
             }
-            // Every failure, whatever its cause, gives the same message, naming only the module.
-            Utilitys.systemError("Error:" + MODULE_NAME, Utilitys.getExeFile());
+            // Every failure names the module, and an exception adds its cause.
+            Utilitys.systemError("Error:" + MODULE_NAME + cause, Utilitys.getExeFile());
             return -1;
         }
 

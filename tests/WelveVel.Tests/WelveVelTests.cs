@@ -28,6 +28,7 @@ namespace WelveVel.Tests
 
         private readonly string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private string spool;
+        private int exitCode;
 
         public WelveVelTests()
         {
@@ -71,19 +72,21 @@ namespace WelveVel.Tests
         }
 
         /// <summary>
-        /// Whether WelveVel.exe, started from dir, shows a window of that title; then ends it.
+        /// Whether WelveVel.exe, started from dir, shows a window of that title; then closes it
+        /// and keeps the exit code.
         /// </summary>
         private bool showsBox(string dir, string arguments, string title, string runAs = "")
         {
             using (Process p = start(dir, arguments, runAs))
-            using (Process search = Process.Start(new ProcessStartInfo("timeout", "30 xdotool search --sync --onlyvisible --name \"^" + title + "$\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+            using (Process search = Process.Start(new ProcessStartInfo("timeout", "30 xdotool search --sync --onlyvisible --name \"^" + title + "$\" windowfocus --sync key Return") { UseShellExecute = false, RedirectStandardOutput = true }))
             {
                 search.WaitForExit();
-                if (!p.HasExited)
+                if (!p.WaitForExit(search.ExitCode == 0 ? 30000 : 0))
                 {
                     p.Kill();
                 }
                 p.WaitForExit();
+                exitCode = p.ExitCode;
                 return search.ExitCode == 0;
             }
         }
@@ -209,6 +212,8 @@ namespace WelveVel.Tests
         public void SetupTsAsUserShowsNeedsAdminAndWritesNothing()
         {
             Assert.True(showsBox(copyBin(null), ":setupts", "WelveVel", "setpriv --reuid=65534 --regid=65534 --clear-groups "));
+            // The installer reads 65529 back, cut to the low byte of an exit status here.
+            Assert.Equal(65529 & 0xFF, exitCode);
             foreach (string key in componentKeys)
             {
                 Assert.Null(registered(Registry.LocalMachine, key));
