@@ -14,8 +14,7 @@ namespace commonCom
         /// </summary>
         public static string getExePath()
         {
-            string curDir = Path.GetDirectoryName(Application.ExecutablePath);
-            return curDir;
+            return Path.GetDirectoryName(Application.ExecutablePath);
         }
 
         /// <summary>
@@ -23,8 +22,7 @@ namespace commonCom
         /// </summary>
         public static string getExeFile()
         {
-            string exeFile = Path.GetFileName(Application.ExecutablePath);
-            return exeFile;
+            return Path.GetFileName(Application.ExecutablePath);
         }
 
         /// <summary>
@@ -32,8 +30,7 @@ namespace commonCom
         /// </summary>
         public static string getDllPath()
         {
-            string curDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            return curDir;
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         }
 
         /// <summary>
@@ -42,7 +39,7 @@ namespace commonCom
         /// </summary>
         public static void execCmd(string cmdPath, string paramStr)
         {
-            Process p = System.Diagnostics.Process.Start(cmdPath, paramStr);
+            Process p = Process.Start(cmdPath, paramStr);
             p.WaitForExit();
         }
 
@@ -84,30 +81,26 @@ namespace commonCom
         /// </summary>
         public static int InstallOfficeCom(string fromDir, string toDir, bool byInstaller)
         {
-            string methodStr = "InstallOfficeCom";
             object[] p = { fromDir, toDir, byInstaller };
-            return invokeMethod(methodStr, p);
+            return invokeMethod("InstallOfficeCom", p);
         }
 
         public static int InstallOfficeComTS(string fromDir, string toDir, bool byInstaller)
         {
-            string methodStr = "InstallOfficeComTS";
             object[] p = { fromDir, toDir, byInstaller };
-            return invokeMethod(methodStr, p);
+            return invokeMethod("InstallOfficeComTS", p);
         }
 
         public static int InstallOfficeComSillent(string fromDir, string toDir, bool shellExt, bool word, bool excel, bool ppt)
         {
-            string methodStr = "InstallOfficeComSillent";
             object[] p = { fromDir, toDir, shellExt, word, excel, ppt };
-            return invokeMethod(methodStr, p);
+            return invokeMethod("InstallOfficeComSillent", p);
         }
 
         public static int InstallOfficeComSillentTS(string fromDir, string toDir, bool shellExt, bool word, bool excel, bool ppt)
         {
-            string methodStr = "InstallOfficeComSillentTS";
             object[] p = { fromDir, toDir, shellExt, word, excel, ppt };
-            return invokeMethod(methodStr, p);
+            return invokeMethod("InstallOfficeComSillentTS", p);
         }
         
         /// <summary>
