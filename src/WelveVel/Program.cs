@@ -78,12 +78,12 @@ namespace WelveVel
                             string fromDir = args[1];
                             string toDir = args[2];
                             // ShellExt:0:ShellExtなし 1:ShellExtあり
-                            bool flagShellExt = int.Parse(args[3]) == 0 ? false : true;
+                            bool flagShellExt = int.Parse(args[3]) != 0;
                             // Any value other than 0, including negatives, counts as true; a
                             // non-numeric value makes int.Parse throw.
-                            bool flagWord = int.Parse(args[4]) == 0 ? false : true;
-                            bool flagExcel = int.Parse(args[5]) == 0 ? false : true;
-                            bool flagPPT = int.Parse(args[6]) == 0 ? false : true;
+                            bool flagWord = int.Parse(args[4]) != 0;
+                            bool flagExcel = int.Parse(args[5]) != 0;
+                            bool flagPPT = int.Parse(args[6]) != 0;
                             ret = InvokeWelveVel.InstallOfficeComSillent(fromDir, toDir, flagShellExt, flagWord, flagExcel, flagPPT);
                         }
                     }
