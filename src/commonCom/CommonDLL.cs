@@ -166,7 +166,7 @@ namespace commonCom
         /// ファイル印刷モード
         /// </summary>
         [DllImport("WelveVel.dll", EntryPoint = "printSybeNo")]
-        public static extern int printSybeNo(string p);
+        public static extern int printSybeNo(string filePath);
 
         /// <summary>
         /// 各アプリケーション用のドライバ設定を更新する

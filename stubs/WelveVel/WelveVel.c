@@ -42,22 +42,22 @@ void ShowPrintProperty(void)
 }
 
 /* ファイル印刷モード: copies the file into the printer's folder under its own name; 0 when done. */
-int printSybeNo(const char *p)
+int printSybeNo(const char *filePath)
 {
-    const char *name = strrchr(p, '/');
+    const char *name = strrchr(filePath, '/');
     char target[4096], buf[8192];
     struct stat from, to;
     FILE *in, *out;
     size_t n;
     int failed = 0;
 
-    snprintf(target, sizeof target, "%s/%s", spoolDir(), name != NULL ? name + 1 : p);
-    if (stat(p, &from) == 0 && stat(target, &to) == 0 && from.st_dev == to.st_dev && from.st_ino == to.st_ino)
+    snprintf(target, sizeof target, "%s/%s", spoolDir(), name != NULL ? name + 1 : filePath);
+    if (stat(filePath, &from) == 0 && stat(target, &to) == 0 && from.st_dev == to.st_dev && from.st_ino == to.st_ino)
     {
         /* The file already stands in the printer's folder. */
         return 0;
     }
-    in = fopen(p, "rb");
+    in = fopen(filePath, "rb");
     if (in == NULL)
     {
         return 1;
